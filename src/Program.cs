@@ -52,14 +52,13 @@ namespace GrapeCity.Tools.Updater {
             if (!File.Exists(sevenZip))
                 return;
             var reg = new Process();
-            var startinfo = new ProcessStartInfo() {
+            reg.StartInfo = new ProcessStartInfo() {
                 CreateNoWindow = true,
                 Verb = "runas",
                 WindowStyle = ProcessWindowStyle.Hidden,
                 FileName = sevenZip,
                 Arguments = $"x \"{file}\" -o\"{exeFolder}\" -aoa"
             };
-            reg.StartInfo = startinfo;
             reg.Start();
             reg.WaitForExit();
             var exe = new Process() {
