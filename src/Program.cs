@@ -51,16 +51,16 @@ namespace GrapeCity.Tools.Updater {
                 return;
             if (!File.Exists(sevenZip))
                 return;
-            var reg = new Process();
-            reg.StartInfo = new ProcessStartInfo() {
+            var extract = new Process();
+            extract.StartInfo = new ProcessStartInfo() {
                 CreateNoWindow = true,
                 Verb = "runas",
                 WindowStyle = ProcessWindowStyle.Hidden,
                 FileName = sevenZip,
                 Arguments = $"x \"{file}\" -o\"{exeFolder}\" -aoa"
             };
-            reg.Start();
-            reg.WaitForExit();
+            extract.Start();
+            extract.WaitForExit();
             var exe = new Process() {
                 StartInfo = new ProcessStartInfo() {
                     FileName = Path.Combine(exeFolder, exeName),
